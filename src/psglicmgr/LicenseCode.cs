@@ -5,7 +5,7 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Data.SqlClient;
-using ZENTAVIK.FWP.License;
+using YRL.FWP.License;
 
 namespace psglicmgr
 {
