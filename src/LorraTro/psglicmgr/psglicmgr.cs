@@ -48,8 +48,8 @@ namespace psglicmgr
 
             // 自身の格納ディレクトリを取得
             currentDir = Path.GetDirectoryName(Application.ExecutablePath);
-            if (!currentDir.EndsWith(@"\")) {
-                currentDir = currentDir + @"\";
+            if (!currentDir.EndsWith(Path.DirectorySeparatorChar.ToString())) {
+                currentDir = currentDir + Path.DirectorySeparatorChar;
             }
 
             // 各種情報の取得

@@ -1,0 +1,70 @@
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace psglicmgr.Tests
+{
+    public class LicenseCodeTests
+    {
+        public LicenseCodeTests()
+        {
+            Ui.Reset(new[] { new[] { "CODE-A", "0", "2026/12/01 10:00:00" }, new[] { "CODE-B", "0", "2026/12/02 10:00:00" }, new[] { "CODE-C", "1", "2026/12/03 10:00:00" } },
+                    new string[0][]);
+        }
+
+        // ライセンスコード画面を開き、dialog の操作の後に閉じる
+        private static psglicmgr OpenDialog(System.Action<Form> dialog, params System.Action<Form>[] answers)
+        {
+            psglicmgr form = Ui.Start();
+            Ui.Modal(() => Ui.Get<Button>(form, "button_LicenseCode").PerformClick(),
+                    new System.Action<Form>[] { d => { dialog(d); Ui.Press("閉じる")(d); } }.Concat(answers).ToArray());
+            return form;
+        }
+
+        [Fact]
+        public void Dialog_ListsPassageCodesWithRegistDate()
+        {
+            string[][] rows = null;
+            OpenDialog(d => rows = Ui.Get<ListView>(d, "listView_License").Items.Cast<ListViewItem>()
+                    .Select(i => new[] { i.SubItems[0].Text, i.SubItems[3].Text }).ToArray()).Close();
+
+            Assert.Equal(new[] { new[] { "CODE-A", "2026/12/01 10:00:00" }, new[] { "CODE-B", "2026/12/02 10:00:00" } }, rows);
+        }
+
+        [Fact]
+        public void AddCode_EmptyDoesNothing_UnrecognisedIsRefused()
+        {
+            var messages = new System.Collections.Generic.List<string>();
+            int count = 0;
+            OpenDialog(d => {
+                messages.AddRange(Ui.Modal(() => Ui.Get<Button>(d, "button_AddCode").PerformClick()));
+                Ui.Get<TextBox>(d, "textBox_LicenseKeyCode").Text = "NOT-A-LICENSE";
+                messages.AddRange(Ui.Modal(() => Ui.Get<Button>(d, "button_AddCode").PerformClick(), Ui.Press("OK")));
+                count = Ui.Get<ListView>(d, "listView_License").Items.Count;
+            }).Close();
+
+            Assert.Equal(new[] { "正しいライセンスコードを入力してください。" }, messages);
+            Assert.Equal(2, count);
+            Assert.Equal(3, Ui.Select("LicenseKey").Rows.Count);
+        }
+
+        [Fact]
+        public void DeleteCode_RemovesRowAndRefillsCombo()
+        {
+            string[] listed = null;
+            psglicmgr form = OpenDialog(d => {
+                ListView list = Ui.Get<ListView>(d, "listView_License");
+                list.Items[0].Selected = true;
+                Ui.Modal(() => Ui.Get<Button>(d, "button_DelCode").PerformClick(), Ui.Press("Yes"), Ui.Press("OK"));
+                listed = list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+            });
+            var items = Ui.Get<ComboBox>(form, "comboBox_LicenseKeyCode").Items.Cast<Label>().Select(l => l.Text).ToArray();
+            Ui.Get<Button>(form, "button_OK").PerformClick();
+
+            Assert.Equal(new[] { "CODE-B" }, listed);
+            Assert.Equal(new[] { "CODE-B" }, items);
+            Assert.Equal(new[] { "CODE-B", "CODE-C" }, Ui.Select("LicenseKey").Rows.Cast<DataRow>().Select(r => (string)r["Code"]).OrderBy(c => c));
+        }
+    }
+}
