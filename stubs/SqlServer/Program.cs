@@ -48,7 +48,7 @@ namespace SqlServer
 
         public static SqliteConnection Open()
         {
-            SqliteConnection conn = new SqliteConnection("Data Source=" + dataFile);
+            SqliteConnection conn = new SqliteConnection("Data Source=" + dataFile + ";Pooling=False");
             conn.Open();
             return conn;
         }
