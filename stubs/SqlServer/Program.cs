@@ -295,11 +295,13 @@ namespace SqlServer
         {
             BinaryReader r = new BinaryReader(new MemoryStream(msg));
             r.ReadBytes(Headers(msg));
+            // 0xFFFF, ProcID 10 (sp_executesql), OptionFlags
             r.ReadBytes(6);
             List<KeyValuePair<string, string>> values = new List<KeyValuePair<string, string>>();
             while (r.BaseStream.Position < msg.Length) {
                 string name = Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2));
-                r.ReadBytes(2 + 2 + 5);
+                // 状態, 型 (0xE7), 最大長, 照合順序
+                r.ReadBytes(1 + 1 + 2 + 5);
                 int len = r.ReadUInt16();
                 string value = (len == 0xFFFF) ? null : Encoding.Unicode.GetString(r.ReadBytes(len));
                 values.Add(new KeyValuePair<string, string>(name, value));

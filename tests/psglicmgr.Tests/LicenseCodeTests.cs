@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
@@ -14,11 +16,11 @@ namespace psglicmgr.Tests
         }
 
         // ライセンスコード画面を開き、dialog の操作の後に閉じる
-        private static psglicmgr OpenDialog(System.Action<Form> dialog, params System.Action<Form>[] answers)
+        private static psglicmgr OpenDialog(Action<Form> dialog, params Action<Form>[] answers)
         {
             psglicmgr form = Ui.Start();
             Ui.Modal(() => Ui.Get<Button>(form, "button_LicenseCode").PerformClick(),
-                    new System.Action<Form>[] { d => { dialog(d); Ui.Press("閉じる")(d); } }.Concat(answers).ToArray());
+                    new Action<Form>[] { d => { dialog(d); Ui.Press("閉じる")(d); } }.Concat(answers).ToArray());
             return form;
         }
 
@@ -35,7 +37,7 @@ namespace psglicmgr.Tests
         [Fact]
         public void AddCode_EmptyDoesNothing_UnrecognisedIsRefused()
         {
-            var messages = new System.Collections.Generic.List<string>();
+            var messages = new List<string>();
             int count = 0;
             OpenDialog(d => {
                 messages.AddRange(Ui.Modal(() => Ui.Get<Button>(d, "button_AddCode").PerformClick()));

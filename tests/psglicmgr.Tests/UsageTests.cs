@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -121,7 +122,7 @@ namespace psglicmgr.Tests
         {
             var comparer = new psglicmgr.ListViewItemComparer(0, order);
 
-            Assert.Equal(expected, System.Math.Sign(comparer.Compare(new ListViewItem(x), new ListViewItem(y))));
+            Assert.Equal(expected, Math.Sign(comparer.Compare(new ListViewItem(x), new ListViewItem(y))));
         }
 
         [Fact]
