@@ -61,6 +61,12 @@ namespace psglicmgr
                     // アイテム削除
                     this.listView_License.Items.Clear();
 
+                    // 該当データがなければテーブルは返らない
+                    if (ds.Tables["LicenseKey"] == null)
+                    {
+                        ds.Tables.Add("LicenseKey");
+                    }
+
                     // ライセンスキーを設定
                     foreach (DataRow row in ds.Tables["LicenseKey"].Rows)
                     {

@@ -370,7 +370,7 @@ namespace SqlServer
                 }
             }
 
-            // NVARCHAR(4000) の 1 列に分けて返す
+            // NVARCHAR(4000) の 1 列に分けて返す (SQL Server と同じく、該当行がなければスキーマも返さない)
             byte[] column = Encoding.Unicode.GetBytes(XML_COLUMN);
             w.Write((byte)0x81);
             w.Write((ushort)1);
@@ -381,7 +381,7 @@ namespace SqlServer
             w.Write(COLLATION);
             w.Write((byte)(column.Length / 2));
             w.Write(column);
-            string text = xml.ToString();
+            string text = (count > 0) ? xml.ToString() : "";
             for (int pos = 0; pos < text.Length; pos += 4000) {
                 byte[] chunk = Encoding.Unicode.GetBytes(text.Substring(pos, Math.Min(4000, text.Length - pos)));
                 w.Write((byte)0xD1);

@@ -31,7 +31,20 @@ namespace psglicmgr.Tests
             OpenDialog(d => rows = Ui.Get<ListView>(d, "listView_License").Items.Cast<ListViewItem>()
                     .Select(i => new[] { i.SubItems[0].Text, i.SubItems[3].Text }).ToArray()).Close();
 
+            Ui.Reset(new[] { new[] { "CODE-C", "1", "2026/12/03 10:00:00" } }, new string[0][]);
+            psglicmgr form = Ui.Start();
+            int listed = -1;
+            // エラーが出ても止まらないよう、メッセージも画面も同じ応答で閉じる
+            Action<Form> close = d => {
+                listed = Ui.Controls(d).OfType<ListView>().Sum(l => l.Items.Count);
+                Ui.Controls(d).OfType<Button>().First(b => b.Text == "閉じる" || b.Text == "OK").PerformClick();
+            };
+            var messages = Ui.Modal(() => Ui.Get<Button>(form, "button_LicenseCode").PerformClick(), close, close);
+            form.Close();
+
             Assert.Equal(new[] { new[] { "CODE-A", "2026/12/01 10:00:00" }, new[] { "CODE-B", "2026/12/02 10:00:00" } }, rows);
+            Assert.Equal(new[] { "登録されているライセンスキー" }, messages);
+            Assert.Equal(0, listed);
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace psglicmgr.Tests
             Ui.Get<ComboBox>(form, "comboBox_LicenseKeyCode").Text = code;
             Ui.Get<TextBox>(form, "textBox_DomainName").Text = domain;
             Ui.Get<TextBox>(form, "textBox_UserName").Text = user;
-            Ui.Get<Button>(form, "button_Search").PerformClick();
+            Ui.Modal(() => Ui.Get<Button>(form, "button_Search").PerformClick());
             return form;
         }
 
@@ -48,11 +48,12 @@ namespace psglicmgr.Tests
             bool csv = Ui.Get<Button>(form, "button_CSV").Enabled;
 
             Ui.Get<TextBox>(form, "textBox_UserName").Text = "nobody";
-            Ui.Get<Button>(form, "button_Search").PerformClick();
+            var messages = Ui.Modal(() => Ui.Get<Button>(form, "button_Search").PerformClick());
 
             Assert.Equal(new[] { "CODE-A", "DOM1", "taro", "", "2026/12/01", "9" }, taro.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
             Assert.Equal("3件", count);
             Assert.True(csv);
+            Assert.Empty(messages);
             Assert.Equal("0件", Ui.Get<Label>(form, "License_count").Text);
             Assert.False(Ui.Get<Button>(form, "button_CSV").Enabled);
             form.Close();

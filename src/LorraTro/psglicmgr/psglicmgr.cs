@@ -263,6 +263,10 @@ namespace psglicmgr
                 result = SqlSelect("select * from LicenseKey where Type=" + LICTYPE_PASSAGE + " for xml auto, xmldata");
                 if (result != null) {
                     comboBox_LicenseKeyCode.Items.Clear();
+                    // 該当データがなければテーブルは返らない
+                    if (result.Tables["LicenseKey"] == null) {
+                        result.Tables.Add("LicenseKey");
+                    }
                     foreach(DataRow row in result.Tables["LicenseKey"].Rows) {
                         Label label = new Label();
                         label.Text = (string)row["Code"];
@@ -369,6 +373,11 @@ namespace psglicmgr
                 try {
                     // リスト初期化
                     listView_User.Items.Clear();
+
+                    // 該当データがなければテーブルは返らない
+                    if (result.Tables["LicensedUser"] == null) {
+                        result.Tables.Add("LicensedUser");
+                    }
 
                     // 一件ずつ処理
                     foreach (DataRow row in result.Tables["LicensedUser"].Rows) {
