@@ -14,7 +14,7 @@ namespace psglicmgr
     public partial class psglicmgr : Form
     {
         private const int LICTYPE_PASSAGE = 0;
-        private const string CONFIG_FILNAME = "psglicmgr.xml";
+        private const string CONFIG_FILENAME = "psglicmgr.xml";
 
         private const string DEF_SQL_SERVERNAME = ".";
         private const string DEF_SQL_INSTANCENAME = "FWP";
@@ -73,7 +73,7 @@ namespace psglicmgr
         private void LoadParameters()
         {
             int errNo = 0;
-            string filenames;
+            string filename;
 
             DataRow configXmlRow;
 
@@ -81,7 +81,7 @@ namespace psglicmgr
             isChanged = false;
 
             // ********** 参照ファイル名の初期化 **********
-            filenames = currentDir + CONFIG_FILNAME;
+            filename = currentDir + CONFIG_FILENAME;
 
             // ********** フォームの状態を格納する構造体の初期化 **********
             // 初期化するXMLのスキーマ定義
@@ -92,7 +92,7 @@ namespace psglicmgr
             };
 
             // ********** 設定ファイルの読み込み **********
-            if (!File.Exists(filenames)) {
+            if (!File.Exists(filename)) {
                 try {
                     DataTable dbserverSchema = new DataTable("DBServer");
 
@@ -116,7 +116,7 @@ namespace psglicmgr
             else {
                 try {
                     configXml = new DataSet("PsgLicMgr");
-                    configXml.ReadXml(filenames, XmlReadMode.ReadSchema);
+                    configXml.ReadXml(filename, XmlReadMode.ReadSchema);
                 }
                 catch {
                     errNo = 2;
@@ -288,7 +288,7 @@ namespace psglicmgr
             int errNo = 0;
             string errMsg = null;
             string licenseKeyCode = null;
-            string domainNeame = null;
+            string domainName = null;
             string userName = null;
 
             try {
@@ -299,8 +299,8 @@ namespace psglicmgr
                 }
 
                 if (textBox_DomainName.Text.Length > 0) {
-                    domainNeame = textBox_DomainName.Text;
-                    domainNeame = domainNeame.Replace("*", "%");
+                    domainName = textBox_DomainName.Text;
+                    domainName = domainName.Replace("*", "%");
                 }
 
                 if (textBox_UserName.Text.Length > 0) {
@@ -329,16 +329,16 @@ namespace psglicmgr
                                 + "@LicenseKeyCode";
                         sqlParams.Add(new SqlParameter("@LicenseKeyCode", licenseKeyCode));
                     }
-                    if (domainNeame != null) {
+                    if (domainName != null) {
                         if (whereCls.Length <= 0) {
                             whereCls = " where";
                         }
                         else {
                             whereCls = whereCls + " and";
                         }
-                        whereCls = whereCls + " DomainName " + ((domainNeame.IndexOf('%') >= 0) ? "like " : "= ")
+                        whereCls = whereCls + " DomainName " + ((domainName.IndexOf('%') >= 0) ? "like " : "= ")
                                 + "@DomainName";
-                        sqlParams.Add(new SqlParameter("@DomainName", domainNeame));
+                        sqlParams.Add(new SqlParameter("@DomainName", domainName));
                     }
                     if (userName != null) {
                         if (whereCls.Length <= 0) {
@@ -475,8 +475,8 @@ namespace psglicmgr
                 if (sqlConn.State != ConnectionState.Open) {
                     sqlConn.Open();
                 }
-                int dmy = cmd.ExecuteNonQuery();
-                if (dmy <= 0) {
+                int count = cmd.ExecuteNonQuery();
+                if (count <= 0) {
                     errNo = 1;
                 }
             }
@@ -555,8 +555,8 @@ namespace psglicmgr
 
             // ********** 設定ファイルの書き込み **********
             try {
-                if (!File.Exists(currentDir + CONFIG_FILNAME)) {
-                    configXml.WriteXml(currentDir + CONFIG_FILNAME, XmlWriteMode.WriteSchema);
+                if (!File.Exists(currentDir + CONFIG_FILENAME)) {
+                    configXml.WriteXml(currentDir + CONFIG_FILENAME, XmlWriteMode.WriteSchema);
                 }
             }
             catch {
