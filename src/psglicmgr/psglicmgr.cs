@@ -136,9 +136,9 @@ namespace psglicmgr
 
             if (errNo == 0) {
                 try {
-                    sqlServerName = Convert.ToString((configXmlRow.IsNull("ServerName")) ? "" : (string)configXmlRow["ServerName"]);
-                    sqlInstanceName = Convert.ToString((configXmlRow.IsNull("InstanceName")) ? "" : (string)configXmlRow["InstanceName"]);
-                    sqlDatabaseName = Convert.ToString((configXmlRow.IsNull("DatabaseName")) ? "" : (string)configXmlRow["DatabaseName"]);
+                    sqlServerName = (configXmlRow.IsNull("ServerName")) ? "" : (string)configXmlRow["ServerName"];
+                    sqlInstanceName = (configXmlRow.IsNull("InstanceName")) ? "" : (string)configXmlRow["InstanceName"];
+                    sqlDatabaseName = (configXmlRow.IsNull("DatabaseName")) ? "" : (string)configXmlRow["DatabaseName"];
                 }
                 catch {
                     errNo = 4;
