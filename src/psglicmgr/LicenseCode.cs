@@ -105,7 +105,7 @@ namespace psglicmgr
         }
 
         /**
-         * SQL実行2
+         * SQL実行
          */
         private DataSet SqlSelect(string sql)
         {
@@ -238,8 +238,7 @@ namespace psglicmgr
 
             string licenceCount  = "";
             string licenceExpire = "";
-            System.DateTime dt = System.DateTime.Now;
-            string licenceAddDate = dt.ToString("yyyy/MM/dd HH:mm:ss");
+            string licenceAddDate = System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
             
             Decoder decoder = new Decoder(licenceCode);
             if (decoder.IsLicenseKey)
